@@ -58,6 +58,7 @@ public class DiskNode : INotifyPropertyChanged
         {
             if (_parentBytes == value) return;
             _parentBytes = value;
+            Notify(nameof(ParentBytes));
             Notify(nameof(PctDisplay));
         }
     }
