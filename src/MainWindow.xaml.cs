@@ -508,6 +508,8 @@ public partial class MainWindow : Window
                 catch (OperationCanceledException) { childTasks.Clear(); break; }
                 catch { /* one child's scan failure shouldn't kill the rest */ }
             }
+            // A stop during the loop ends in the cancelled path below, keeping the last results.
+            ct.ThrowIfCancellationRequested();
 
             // Final size-desc sort on root's children (folders + files together now).
             var sorted = rootNode.Children.OrderByDescending(x => x.SizeBytes).ToList();
