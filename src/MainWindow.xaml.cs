@@ -1094,7 +1094,7 @@ public partial class MainWindow : Window
         ws.Column(4).Style.NumberFormat.Format = "#,##0";
         ws.RangeUsed()?.SetAutoFilter();
         // Column widths are fitted between 6 and 60. The path column is then capped at 80.
-        ws.Columns().AdjustToContents(6, 60);
+        ws.Columns().AdjustToContents(6.0, 60.0);
         ws.Column(1).Width = Math.Min(ws.Column(1).Width, 80);
     }
 

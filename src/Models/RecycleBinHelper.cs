@@ -14,6 +14,7 @@ public static class RecycleBinHelper
     private const ushort FOF_NOCONFIRMATION = 0x0010;
     private const ushort FOF_ALLOWUNDO = 0x0040;
     private const ushort FOF_NOERRORUI = 0x0400;
+    private const ushort FOF_WANTNUKEWARNING = 0x4000;
 
     [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
     private struct SHFILEOPSTRUCT
@@ -32,8 +33,9 @@ public static class RecycleBinHelper
     private static extern int SHFileOperation(ref SHFILEOPSTRUCT lpFileOp);
 
     /// <summary>
-    /// Asks nothing (callers have already confirmed) and shows no error dialog; true only when the
-    /// item was moved, so on false the caller leaves its view as it was.
+    /// Asks nothing and shows no error dialog, but warns before an item that the Recycle Bin cannot
+    /// take would be deleted for good; true only when the item was moved, so on false (also when the
+    /// user declines that warning) the caller leaves its view as it was.
     /// </summary>
     public static bool Send(string path)
     {
@@ -44,7 +46,7 @@ public static class RecycleBinHelper
                 wFunc = FO_DELETE,
                 // The list of paths must end with two NULs; the marshaller adds the second.
                 pFrom = path + "\0",
-                fFlags = (ushort)(FOF_ALLOWUNDO | FOF_NOCONFIRMATION | FOF_SILENT | FOF_NOERRORUI)
+                fFlags = (ushort)(FOF_ALLOWUNDO | FOF_NOCONFIRMATION | FOF_SILENT | FOF_NOERRORUI | FOF_WANTNUKEWARNING)
             };
             return SHFileOperation(ref op) == 0 && !op.fAnyOperationsAborted;
         }
