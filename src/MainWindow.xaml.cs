@@ -255,6 +255,8 @@ public partial class MainWindow : Window
     private void PopulateDrives()
     {
         // The selected index is remembered because the list is rebuilt on every language change.
+        // Drive_Selected is detached meanwhile, so reselecting the drive leaves the scan path alone.
+        comboDrives.SelectionChanged -= Drive_Selected;
         var sel = comboDrives.SelectedIndex; comboDrives.Items.Clear();
         // Index 0 is a disabled placeholder. Drive_Selected ignores disabled items, so picking it
         // never changes the scan path.
@@ -266,6 +268,7 @@ public partial class MainWindow : Window
         // The old index is reused only while it is still in range. If drives disappeared,
         // selection falls back to the placeholder.
         comboDrives.SelectedIndex = sel >= 0 && sel < comboDrives.Items.Count ? sel : 0;
+        comboDrives.SelectionChanged += Drive_Selected;
     }
 
     private void Drive_Selected(object sender, SelectionChangedEventArgs e)
@@ -1275,11 +1278,14 @@ public partial class MainWindow : Window
         if (node.Parent is not null)
         {
             // The node is removed from its parent's child list and its size is subtracted from the
-            // parent's size.
+            // parent and every ancestor up to the root.
             node.Parent.Children.Remove(node);
-            node.Parent.SizeBytes -= node.SizeBytes;
-            // Siblings' bar maximums are updated to the reduced parent size.
-            foreach (var s in node.Parent.Children) s.ParentBytes = node.Parent.SizeBytes;
+            for (var a = node.Parent; a is not null; a = a.Parent)
+            {
+                a.SizeBytes -= node.SizeBytes;
+                // Each level's bar maximums are updated to the reduced size.
+                foreach (var s in a.Children) s.ParentBytes = a.SizeBytes;
+            }
         }
         else
         {
