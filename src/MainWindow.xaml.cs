@@ -1403,7 +1403,7 @@ public partial class MainWindow : Window
         var white = Brushes.White;
         var transparent = Brushes.Transparent;
         var textBrush = (Brush)Application.Current.Resources["ThemeSubtitle"];
-        var activeBorder = new SolidColorBrush(Color.FromArgb(80, 0x2D, 0xD4, 0xBF));
+        var inactiveBorder = new SolidColorBrush(Color.FromArgb(80, 0x2D, 0xD4, 0xBF));
         var normalThickness = new System.Windows.Thickness(1);
 
         (Button Btn, string Code)[] langs = {
@@ -1418,7 +1418,7 @@ public partial class MainWindow : Window
             btn.Background = isActive ? active : transparent;
             btn.Foreground = isActive ? white : textBrush;
             // Inactive buttons get a faint teal border, so all four stay visible as buttons.
-            btn.BorderBrush = isActive ? active : activeBorder;
+            btn.BorderBrush = isActive ? active : inactiveBorder;
             btn.BorderThickness = normalThickness;
         }
     }
