@@ -1161,21 +1161,21 @@ public partial class MainWindow : Window
             ws.Cell(row, 3).Value = FormatSize(g.Bytes);
             // A fraction is stored and shown as a percentage. Example: 0.253 appears as 25.3%.
             ws.Cell(row, 4).Value = total > 0 ? (double)g.Bytes / total : 0;
-                ws.Cell(row, 4).Style.NumberFormat.Format = "0.0%";
-                row++;
-            }
-
-            var totalRow = ws.Row(row);
-            ws.Cell(row, 1).Value = T("export_total");
-            ws.Cell(row, 2).Value = total;
-            ws.Cell(row, 3).Value = FormatSize(total);
-            totalRow.Style.Font.Bold = true;
-            // A thicker top border sets the total row apart from the category rows.
-            totalRow.Style.Border.TopBorder = XLBorderStyleValues.Medium;
-
-            ws.Column(2).Style.NumberFormat.Format = "#,##0";
-            ws.Columns().AdjustToContents();
+            ws.Cell(row, 4).Style.NumberFormat.Format = "0.0%";
+            row++;
         }
+
+        var totalRow = ws.Row(row);
+        ws.Cell(row, 1).Value = T("export_total");
+        ws.Cell(row, 2).Value = total;
+        ws.Cell(row, 3).Value = FormatSize(total);
+        totalRow.Style.Font.Bold = true;
+        // A thicker top border sets the total row apart from the category rows.
+        totalRow.Style.Border.TopBorder = XLBorderStyleValues.Medium;
+
+        ws.Column(2).Style.NumberFormat.Format = "#,##0";
+        ws.Columns().AdjustToContents();
+    }
 
     // ===== List Autosize =====
     private void ListLargest_SizeChanged(object sender, SizeChangedEventArgs e)
