@@ -689,8 +689,6 @@ public partial class MainWindow : Window
     private void UpdateModeButtons()
     {
         var active = new SolidColorBrush(Color.FromRgb(0x0F, 0x76, 0x6E));
-        var white = Brushes.White;
-        var transparent = Brushes.Transparent;
         var textBrush = (Brush)Application.Current.Resources["ThemeText2"];
         (Button Btn, bool IsActive)[] modes = {
             (btnModeTree, !_treemapMode),
@@ -698,8 +696,8 @@ public partial class MainWindow : Window
         };
         foreach (var (btn, isActive) in modes)
         {
-            btn.Background = isActive ? active : transparent;
-            btn.Foreground = isActive ? white : textBrush;
+            btn.Background = isActive ? active : Brushes.Transparent;
+            btn.Foreground = isActive ? Brushes.White : textBrush;
         }
     }
     /// <summary>
@@ -937,7 +935,6 @@ public partial class MainWindow : Window
     private void UpdateListModeButtons()
     {
         var active = new SolidColorBrush(Color.FromRgb(0x0F, 0x76, 0x6E));
-        var white = Brushes.White;
         (Button Btn, bool IsActive)[] list = {
             (btnListLargest, !_showOldest),
             (btnListOldest,  _showOldest)
@@ -945,7 +942,7 @@ public partial class MainWindow : Window
         foreach (var (btn, isActive) in list)
         {
             btn.Background = isActive ? active : Brushes.Transparent;
-            btn.Foreground = isActive ? white : (Brush)Application.Current.Resources["ThemeSubtitle"];
+            btn.Foreground = isActive ? Brushes.White : (Brush)Application.Current.Resources["ThemeSubtitle"];
         }
     }
 
@@ -1400,8 +1397,6 @@ public partial class MainWindow : Window
     private void UpdateLangButtons()
     {
         var active = new SolidColorBrush(Color.FromRgb(0x0F, 0x76, 0x6E));
-        var white = Brushes.White;
-        var transparent = Brushes.Transparent;
         var textBrush = (Brush)Application.Current.Resources["ThemeSubtitle"];
         var inactiveBorder = new SolidColorBrush(Color.FromArgb(80, 0x2D, 0xD4, 0xBF));
         var normalThickness = new System.Windows.Thickness(1);
@@ -1415,8 +1410,8 @@ public partial class MainWindow : Window
         foreach (var (btn, code) in langs)
         {
             bool isActive = code == _lang;
-            btn.Background = isActive ? active : transparent;
-            btn.Foreground = isActive ? white : textBrush;
+            btn.Background = isActive ? active : Brushes.Transparent;
+            btn.Foreground = isActive ? Brushes.White : textBrush;
             // Inactive buttons get a faint teal border, so all four stay visible as buttons.
             btn.BorderBrush = isActive ? active : inactiveBorder;
             btn.BorderThickness = normalThickness;
