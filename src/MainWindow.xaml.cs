@@ -753,7 +753,7 @@ public partial class MainWindow : Window
         var rects = Treemap.Layout(cur.Children.ToList(), hw, hh, 300);
 
         var cellStyle = (Style)FindResource("TreemapCellStyle");
-        var labelShadow = new System.Windows.Media.Effects.DropShadowEffect
+        var labelShadow = new DropShadowEffect
         {
             Color = Colors.Black, BlurRadius = 3, ShadowDepth = 0, Opacity = 0.85
         };
@@ -994,7 +994,7 @@ public partial class MainWindow : Window
             }
             return hashGroups
                 .Where(kv => kv.Value.Count > 1)
-                .OrderByDescending(kv => (kv.Value[0].SizeBytes) * (kv.Value.Count - 1))
+                .OrderByDescending(kv => kv.Value[0].SizeBytes * (kv.Value.Count - 1))
                 .Select(kv => kv.Value)
                 .ToList();
         });
