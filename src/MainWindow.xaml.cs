@@ -653,8 +653,8 @@ public partial class MainWindow : Window
         node.Children.Clear();
         foreach (var c in sorted) node.Children.Add(c);
 
-        // Propagate access-error marker upward so the UI can show a hint.
         foreach (var c in node.Children) c.ParentBytes = node.SizeBytes;
+        // Propagate access-error marker upward so the UI can show a hint.
         // A subtree flag bubbles up to every ancestor, including the root.
         node.HasAccessError = ownError || node.Children.Any(c => c.HasAccessError);
         return node;
